@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace M2Hub
+{
+    public partial class ChangeMirVersionLayer : Window
+    {
+        private readonly string FolderName = "ChangeMirVersionLayer";
+
+        private SelFileLayer selFileLayer;
+        private DevInfo devInfo;
+        private string selVersion;
+        private VersionInfo versionInfo;
+
+        private Grid grid;
+        public ChangeMirVersionLayer(
+            SelFileLayer _selFileLayer,
+            DevInfo _devInfo,
+            Grid _grid)
+        {
+            InitializeComponent();
+            selFileLayer = _selFileLayer;
+            devInfo = _devInfo;
+            grid = _grid;
+
+        }
+
+        private void MainLoaded(object sender, RoutedEventArgs e)
+        {
+            if (!Directory.Exists(devInfo.mirPath))
+            {
+                return;
+            }
+
+            List<string> list = new List<string>();
+            foreach (var item in selFileLayer.mirInfoDic)
+            {
+                list.Add(item.Key);
+            }
+
+            cb_version.ItemsSource = list;
+            cb_version.SelectedItem = devInfo.mir_vshow;
+        }
+
+        private void ChangeNameClick(object sender, RoutedEventArgs e)
+        {
+            if (!Directory.Exists(devInfo.mirPath))
+            {
+                return;
+            }
+
+            var sel_version = cb_version.SelectedItem.ToString();
+
+            if (devInfo.mir_vshow == sel_version)
+            {
+                this.Close();
+                return;
+            }
+
+            SetProcedureState(true);
+            ChangeMirVersion();
+        }
+
+        private void SetProcedureState(bool state)
+        {
+            pb_down.Value = 0.0D;
+            LabelProgress.Content = "0%";
+            if (state)
+            {
+                btn_create.Visibility = Visibility.Hidden;
+                lab_show.Visibility = Visibility.Visible;
+                pb_down.Visibility = Visibility.Visible;
+                LabelProgress.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                btn_create.Visibility = Visibility.Visible;
+                lab_show.Visibility = Visibility.Hidden;
+                pb_down.Visibility = Visibility.Hidden;
+                LabelProgress.Visibility = Visibility.Hidden;
+            }
+        }
+
+        private void ChangeMirVersion()
+        {
+            selVersion = cb_version.SelectedItem.ToString();
+            UpdateNewMir();
+        }
+
+        private bool IsOccupied(string filePath)
+        {
+            if (!File.Exists(filePath))
+                return false;
+
+            bool isOccupied = true;
+            FileStream stream = null;
+
+            try
+            {
+                stream = new FileStream(filePath, FileMode.Open, FileAccess.Write, FileShare.None);
+
+                isOccupied = false;
+            }
+            catch (Exception)
+            {
+                if (stream != null)
+                    stream.Close();
+            }
+
+            if (stream != null)
+                stream.Close();
+
+            return isOccupied;
+        }
+
+        private async void UpdateNewMir()
+        {
+            string exePath = Path.Combine(devInfo.mirPath, "GameCenter.exe");
+            if (IsOccupied(exePath))
+            {
+                MessageBox.Show("文件占用\r\n请关闭" + exePath, "提示");
+                return;
+            }
+
+            string chmPath = Path.Combine(devInfo.mirPath, "996M2引擎帮助文档.chm");
+            if (IsOccupied(chmPath))
+            {
+                MessageBox.Show("文件占用\r\n请关闭" + chmPath, "提示");
+                return;
+            }
+
+            string newchmPath = Path.Combine(devInfo.mirPath, "新996M2引擎帮助文档.chm");
+            if (IsOccupied(newchmPath))
+            {
+                MessageBox.Show("文件占用\r\n请关闭" + newchmPath, "提示");
+                return;
+            }
+
+            if (selFileLayer.mirInfoDic.TryGetValue(selVersion, out VersionInfo _versionInfo))
+            {
+                versionInfo = _versionInfo;
+            }
+
+            if (versionInfo == null)
+            {
+                MessageBox.Show("未找到版本号", "错误");
+                return;
+            }
+
+            var dirPath = Path.Combine(Environment.CurrentDirectory, "tools\\服务端");
+            var temp_path = Path.Combine(dirPath, versionInfo.mir_name);
+            var temp_file = Path.Combine(temp_path, "mir_version.txt");
+            if (File.Exists(temp_file))
+            {
+                var lv = File.ReadAllText(temp_file, System.Text.Encoding.Default).Replace("\r\n", "");
+                if (versionInfo.mir_version == lv)
+                {
+                    this.pb_down.Minimum = 0.0D;
+                    pb_down.Maximum = 100.0D;
+                    pb_down.Value = 100.0D;
+                    CopyMirPro(temp_path);
+                }
+                else
+                {
+                    var serverzip = Util.rjUrl + "热血江湖服务端/" + versionInfo.mir_name + ".zip";
+                    var localzip = versionInfo.mir_name + ".zip";
+                    var dir1 = Path.Combine(dirPath, localzip);
+                    DownZip(serverzip, dir1, temp_path);
+                }
+            }
+            else
+            {
+                var serverzip = Util.rjUrl + "热血江湖服务端/" + versionInfo.mir_name + ".zip";
+                var localzip = versionInfo.mir_name + ".zip";
+                var dir1 = Path.Combine(dirPath, localzip);
+                DownZip(serverzip, dir1, temp_path);
+            }
+        }
+
+        private void DownZip(
+            string zipUrl,
+            string zipFile,
+            string temp_path)
+        {
+            Util.CheckDir(temp_path);
+            var wc1 = new WebClient();
+            wc1.DownloadFileCompleted += (sender, e) =>
+            {
+                if (e.Error != null)
+                {
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    return;
+                }
+
+                var dw = new BackgroundWorker();
+                dw.WorkerReportsProgress = true;
+                dw.WorkerSupportsCancellation = true;
+                dw.DoWork += (s, arg) => { DownloadHelper.DecompressionZip(zipFile, temp_path); };
+                dw.RunWorkerCompleted += (x, arg) =>
+                {
+                    var temp_file = Path.Combine(temp_path, "mir_version.txt");
+                    FileStream fs2savem = new FileStream(temp_file, FileMode.Create);
+                    StreamWriter strWriter = new StreamWriter(fs2savem, new System.Text.UTF8Encoding(false));
+                    strWriter.WriteLine(versionInfo.mir_version);
+                    strWriter.Close();
+                    fs2savem.Close();
+                    CopyMirPro(temp_path);
+                };
+
+                if (!dw.IsBusy)
+                {
+                    dw.RunWorkerAsync();
+                }
+            };
+
+            wc1.DownloadProgressChanged += (sender, e) =>
+            {
+                this.pb_down.Minimum = 0.0D;
+                pb_down.Maximum = (int)e.TotalBytesToReceive;
+                pb_down.Value = (int)e.BytesReceived;
+                var k = (int)(pb_down.Value * 100.0D / pb_down.Maximum);
+                LabelProgress.Content = k.ToString() + "%";
+            };
+
+            wc1.DownloadFileAsync(new Uri(zipUrl + Util.GetDateStr()), zipFile);
+        }
+
+        private async void CopyMirPro(string temp_path)
+        {
+            await Task.Delay(10);
+            try
+            {
+                string[] files = Directory.GetFiles(temp_path, "*.*", SearchOption.AllDirectories);
+                foreach (var item in files)
+                {
+                    var dest = item.Replace(temp_path, devInfo.mirPath);
+                    Util.CheckDir(Path.GetDirectoryName(dest));
+                    File.Copy(item, dest, true);
+                }
+
+                if (selFileLayer.projectDic.TryGetValue(devInfo.projectId, out DevInfo _devInfo))
+                {
+                    _devInfo.mir_vshow = versionInfo.v_mir;
+                    _devInfo.mir_version = versionInfo.mir_version;
+                    _devInfo.mir_vname = versionInfo.mir_name;
+                }
+
+                selFileLayer.SaveProJson();
+            }
+            catch(Exception e)
+            {
+                MessageBox.Show(e.ToString(), "错误");
+                return;
+            }
+
+            SetProcedureState(false);
+            MessageBox.Show("修改完成", "成功");
+
+            Grid grid2 = grid.Children[6] as Grid;
+            Label versionLineLabel = grid2.Children[1] as Label;
+            versionLineLabel.Content = devInfo.mir_vshow;
+
+            Close();
+        }
+    }
+}
