@@ -555,6 +555,16 @@ namespace M2Hub
                 menuItem_updataVersion.Tag = parent;
                 menuItem_updataVersion.Click += ChangeMirVersionClick;
                 contextMenu_main.Items.Add(menuItem_updataVersion);
+                MenuItem menuItem_mirConfig = new MenuItem();
+                menuItem_mirConfig.Header = "修改IP端口";
+                menuItem_mirConfig.Tag = parent.Tag;
+                menuItem_mirConfig.Click += (sender, e) =>
+                {
+                    MirConfigLayer mirConfigLayer = new MirConfigLayer(this, devInfo);
+                    mirConfigLayer.Show();
+                    SetWindowOwner(mirConfigLayer);
+                };
+                contextMenu_main.Items.Add(menuItem_mirConfig);
             }
             MenuItem menuItem_remove = new MenuItem();
             menuItem_remove.Header = "移除项目";
@@ -1687,6 +1697,8 @@ namespace M2Hub
                     uplogDic[splitByTabOrSpace[0]] = splitByTabOrSpace[1];
                 }
             }
+            await webView.EnsureCoreWebView2Async();
+            Common.SetIsLoadResources(true);
             LoadUpLogLayer(uplogDic);
         }
         /// <summary>
