@@ -85,10 +85,9 @@ namespace M2Hub.Tests
                 Assert.Equal("A", File.ReadAllText(Path.Combine(outDir, "bin", "a.txt")));
                 Assert.False(File.Exists(zipFile));
 
-                File.Move(Path.Combine(outDir, "bin", "a.txt"), Path.Combine(env.Dir, "keep.txt"));
                 using (var zip = new ZipFile(Encoding.UTF8))
                 {
-                    zip.AddFile(Path.Combine(env.Dir, "keep.txt"), "");
+                    zip.AddEntry("keep.txt", "A");
                     zip.Save(Path.Combine(outDir, "tool.zip"));
                 }
                 Assert.True(DownloadHelper.Decompression(outDir, "tool.zip"));

@@ -19,7 +19,7 @@ namespace M2Hub.Tests
     public sealed class TestEnv : IDisposable
     {
         public readonly string Dir;
-        public readonly Dictionary<string, string> Files = new Dictionary<string, string>();
+        readonly Dictionary<string, string> Files = new Dictionary<string, string>();
         readonly HttpListener listener = new HttpListener();
         readonly string oldDir = Environment.CurrentDirectory;
 
