@@ -80,8 +80,10 @@ public class DownloadHelper
     {
         try
         {
-            WebClient wc = new WebClient();
-            wc.DownloadFile(new Uri(url), txtPath);
+            using (WebClient wc = new WebClient())
+            {
+                wc.DownloadFile(new Uri(url), txtPath);
+            }
             return true;
         }
         catch (Exception)
@@ -172,8 +174,10 @@ public class DownloadHelper
     {
         try
         {
-            WebClient wc = new WebClient();
-            wc.DownloadFile(new Uri(url + Util.GetDateStr()), txtPath);
+            using (WebClient wc = new WebClient())
+            {
+                wc.DownloadFile(new Uri(url + Util.GetDateStr()), txtPath);
+            }
             return true;
         }
         catch (Exception)
@@ -205,8 +209,10 @@ public class DownloadHelper
         try
         {
             string toFile = Path.Combine(tempPath, "版本号.txt");
-            WebClient wc = new WebClient();
-            wc.DownloadFile(new Uri(updatePath), toFile);
+            using (WebClient wc = new WebClient())
+            {
+                wc.DownloadFile(new Uri(updatePath), toFile);
+            }
             string buan = File.ReadAllText(toFile, Encoding.UTF8);
             return buan.Replace("\r\n", "");
         }
@@ -423,7 +429,7 @@ public class DownloadHelper
         {
             Process[] p = System.Diagnostics.Process.GetProcesses();
             int len = p.Length;
-            for (int i = 1; i <= len - 1; i++)
+            for (int i = 0; i <= len - 1; i++)
             {
                 Console.WriteLine(p[i].ProcessName);
                 if (p[i].ProcessName == "client_rj")
@@ -489,7 +495,8 @@ public class DownloadHelper
         wc.DownloadFileCompleted += new AsyncCompletedEventHandler(delegate (object sender, AsyncCompletedEventArgs e)
         {
             if (e.Error != null)
-            {                
+            {
+                MessageBox.Show(string.Format("客户端下载失败!\r\n{0}", e.Error.Message), "提示");
                 return;
             }
             BackgroundWorker bw = new BackgroundWorker();
@@ -499,11 +506,16 @@ public class DownloadHelper
             //在UI线程中开启一个新线程   
             bw.DoWork += (s, args) =>
             {
-                DecompressionZip(zipFile, temp_path);         
+                args.Result = DecompressionZip(zipFile, temp_path);
             };
             //当后台任务完成后在UI线程中触发该事件
             bw.RunWorkerCompleted += (x, args) =>
             {
+                if (!(bool)args.Result)
+                {
+                    MessageBox.Show("客户端解压失败!", "提示");
+                    return;
+                }
                 WriteUpdataClient();
                 CopyClient(selFileLayer, devInfo);
             };       

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 
 /// <summary>
@@ -123,11 +124,12 @@ public class FolderPathHelper
                 string strLine;
                 while ((strLine = sr.ReadLine()) != null)
                 {
-                    string[] aryLine = strLine.Split(',');
+                    // Splits only on commas outside the quotes that SaveCSV puts around a value.
+                    string[] aryLine = Regex.Split(strLine, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     DataRow dr = dt.NewRow();
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
-                        dr[i] = aryLine[i];
+                        dr[i] = aryLine[i].StartsWith("\"") ? aryLine[i].Substring(1, aryLine[i].Length - 2).Replace("\"\"", "\"") : aryLine[i];
                     }
                     dt.Rows.Add(dr);
                 }

@@ -86,6 +86,23 @@ namespace M2Hub
         }
 
 
+        /// <summary>
+        /// The body of the response. When the request fails (no network, timeout) it is a message
+        /// saying so, which each caller shows on its failure branch.
+        /// </summary>
+        private static async Task<string> ReadResponse(Task<HttpResponseMessage> request)
+        {
+            try
+            {
+                HttpResponseMessage response = await request;
+                return await response.Content.ReadAsStringAsync();
+            }
+            catch (Exception ex)
+            {
+                return "网络未连接!\r\n" + ex.Message;
+            }
+        }
+
         private string DecodeUnicode(string unicodeString)
         {
             // 分割字符串为Unicode编码的十六进制形式
@@ -219,14 +236,12 @@ namespace M2Hub
             httpClient.DefaultRequestHeaders.Add("User-Agent", "MyCustomUserAgent/1.0");
             httpClient.DefaultRequestHeaders.Add("x-token", token);
 
-            string jsonContent = "{\"projectName\":\"" + projectName + "\",\"urlSuffix\":\"" + urlSuffix + "\"}";
+            string jsonContent = JsonConvert.SerializeObject(new { projectName, urlSuffix });
             StringContent content1 = new StringContent(jsonContent);
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_add, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_add, content1));
 
             httpClient.Dispose();
             if (!responseBody.Contains("\"code\":200,"))
@@ -293,9 +308,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_del, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_del, content1));
 
             httpClient.Dispose();
             if (!responseBody.Contains("\"code\":200,"))
@@ -370,14 +383,12 @@ namespace M2Hub
             HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Add("User-Agent", "MyCustomUserAgent/1.0");
             httpClient.DefaultRequestHeaders.Add("x-token", token);
-            string jsonContent = string.Format("{{\"projectId\":\"{0}\",\"projectName\":\"{1}\"}}", devInfo.projectId, devInfo.projectName);
+            string jsonContent = JsonConvert.SerializeObject(new { projectId = devInfo.projectId.ToString(), devInfo.projectName });
             StringContent content1 = new StringContent(jsonContent);
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_update, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_update, content1));
             httpClient.Dispose();
             if (!responseBody.Contains("\"code\":200,"))
             {
@@ -423,7 +434,7 @@ namespace M2Hub
         {
             string nonce = Util.GenerateRandomString(12);
 
-            string jsonContent = "{\"username\":\"" + username + "\",\"password\":\"" + password + "\"}";
+            string jsonContent = JsonConvert.SerializeObject(new { username, password });
             string timestamp = Util.GetDateNum();
 
             //原始HTTP请求方法,请求URI，签名算法，appid，随机数，时间戳，请求体内容，app_key
@@ -452,9 +463,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_login, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_login, content1));
             httpClient.Dispose();
             // The login button is hidden as soon as any response arrives, before success is
             // checked.
@@ -534,7 +543,7 @@ namespace M2Hub
 
             string nonce = Util.GenerateRandomString(12);
 
-            string jsonContent = "{\"phone\":\"" + phone + "\"}";
+            string jsonContent = JsonConvert.SerializeObject(new { phone });
             string timestamp = Util.GetDateNum();
 
             //原始HTTP请求方法,请求URI，签名算法，appid，随机数，时间戳，请求体内容，app_key
@@ -559,9 +568,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_phoneAccount, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_phoneAccount, content1));
             httpClient.Dispose();
             // Not awaited. lastPhoneId is cleared two seconds after any response, whether it
             // succeeded or not.
@@ -644,7 +651,7 @@ namespace M2Hub
         {
             string nonce = Util.GenerateRandomString(12);
 
-            string jsonContent = "{\"phone\":\"" + phone + "\"}";
+            string jsonContent = JsonConvert.SerializeObject(new { phone });
             string timestamp = Util.GetDateNum();
 
             //原始HTTP请求方法,请求URI，签名算法，appid，随机数，时间戳，请求体内容，app_key
@@ -669,9 +676,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_sendSms, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_sendSms, content1));
             httpClient.Dispose();
 
             if (!responseBody.Contains("\"code\":200,"))
@@ -702,7 +707,7 @@ namespace M2Hub
         {
             string nonce = Util.GenerateRandomString(12);
 
-            string jsonContent = "{\"phone\":\"" + phone + "\",\"code\":\"" + code + "\",\"account\":\"" + account + "\"}";
+            string jsonContent = JsonConvert.SerializeObject(new { phone, code, account });
             string timestamp = Util.GetDateNum();
 
             //原始HTTP请求方法,请求URI，签名算法，appid，随机数，时间戳，请求体内容，app_key
@@ -727,9 +732,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_phoneLogin, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_phoneLogin, content1));
             httpClient.Dispose();
 
             // The phone-login button is hidden as soon as any response arrives, before success is
@@ -823,7 +826,7 @@ namespace M2Hub
 
             // projectId goes in the query string. This GET carries no body and no sign, only the
             // x-token header.
-            string responseBody = await httpClient.GetStringAsync(url_tool + "?projectId=" + devInfo.projectId);
+            string responseBody = await ReadResponse(httpClient.GetAsync(url_tool + "?projectId=" + devInfo.projectId));
 
 
 
@@ -884,9 +887,7 @@ namespace M2Hub
             jsonData.projectId = projectId;
             jsonData.toolList = severListInfoList;
 
-            // The serializer writes each backslash in a string value as two; this turns every pair
-            // back into one. A serverIp of a\b is serialized as "a\\b" and goes out as "a\b".
-            string jsonContent = JsonConvert.SerializeObject(jsonData, Formatting.None).Replace(@"\\", @"\");
+            string jsonContent = JsonConvert.SerializeObject(jsonData, Formatting.None);
             HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Add("User-Agent", "MyCustomUserAgent/1.0");
             httpClient.DefaultRequestHeaders.Add("x-token", token);
@@ -895,9 +896,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_save, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_save, content1));
 
             httpClient.Dispose();
             if (!responseBody.Contains("\"code\":200,"))
@@ -956,7 +955,7 @@ namespace M2Hub
 
 
 
-            string jsonContent = JsonConvert.SerializeObject(jsonData, Formatting.None).Replace(@"\\", @"\");
+            string jsonContent = JsonConvert.SerializeObject(jsonData, Formatting.None);
             HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Add("User-Agent", "MyCustomUserAgent/1.0");
             httpClient.DefaultRequestHeaders.Add("x-token", token);
@@ -965,9 +964,7 @@ namespace M2Hub
             content1.Headers.ContentType =
                 new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url_res, content1);
-            HttpResponseMessage response = httpResponseMessage;
-            string responseBody = response.Content.ReadAsStringAsync().Result;
+            string responseBody = await ReadResponse(httpClient.PostAsync(url_res, content1));
 
             httpClient.Dispose();
             if (!responseBody.Contains("\"code\":200,"))

@@ -15,9 +15,8 @@ namespace M2Hub
             string path = intPath;
             string newPath = outPath + "\\" + name + ".png";
 
-            var fs = File.Open(path, FileMode.Open);
-            Image image = Image.FromStream(fs);
-            fs.Close();
+            // GDI+ reads from the stream for the image's whole life; a copy in memory leaves the file free.
+            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
 
             Bitmap mybm = new Bitmap(image);
             if (mybm != null)
@@ -55,12 +54,10 @@ namespace M2Hub
             string extension = Path.GetExtension(newPath);
             if (extension != ".png")
             {
-                newPath = newPath.Replace(extension, ".png");
+                newPath = Path.ChangeExtension(newPath, ".png");
             }
 
-            var fs = File.Open(path, FileMode.Open);
-            Image image = Image.FromStream(fs);
-            fs.Close();
+            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
 
             Bitmap mybm = new Bitmap(image);
             mybm = GeneralConvert(mybm, System.Drawing.Color.Black);
@@ -83,9 +80,7 @@ namespace M2Hub
         /// </summary>
         public static void WipeBlackImage2(string imageName, string newImagePath, int blackExtent)
         {
-            var fs = File.Open(imageName, FileMode.Open);
-            Image image = Image.FromStream(fs);
-            fs.Close();
+            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(imageName)));
 
             Bitmap mybm = new Bitmap(image);
             mybm = GeneralConvert2(mybm, blackExtent);

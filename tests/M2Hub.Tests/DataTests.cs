@@ -45,13 +45,15 @@ namespace M2Hub.Tests
             {
                 FolderPathHelper.SavePath("SelFileLayer", "username", "alice");
                 FolderPathHelper.SavePath("ChangeGmRes_7", "res", "http://res/");
+                FolderPathHelper.SavePath("CreateDev", "inPath", "D:\\游戏,备份");
                 FolderPathHelper.SavePath("SelFileLayer", "username", "bob");
 
                 Assert.Equal("bob", Util.GetFolderPath("SelFileLayer", "username"));
+                Assert.Equal("D:\\游戏,备份", FolderPathHelper.GetLastPath("CreateDev", "inPath"));
                 Assert.Equal("http://res/", FolderPathHelper.GetLastPath("ChangeGmRes_7", "res"));
                 Assert.Equal("", FolderPathHelper.GetLastPath("ChangeGmRes_7", "username"));
                 string csv = Path.Combine(env.Dir, "UserPath", "LastPath.csv");
-                Assert.Equal(2, FolderPathHelper.OpenCSVFile(csv).Rows.Count);
+                Assert.Equal(3, FolderPathHelper.OpenCSVFile(csv).Rows.Count);
             }
         }
 
@@ -83,7 +85,8 @@ namespace M2Hub.Tests
             using (var env = new TestEnv())
             {
                 string input = Path.Combine(env.Dir, "in");
-                string output = Path.Combine(env.Dir, "out");
+                // The folder's name holds the input's extension; only the file's is changed.
+                string output = Path.Combine(env.Dir, "out.bmp");
                 Directory.CreateDirectory(input);
                 using (var bmp = new Bitmap(2, 1))
                 {
