@@ -125,6 +125,7 @@ namespace M2Hub
             if (IsOccupied(exePath))
             {
                 MessageBox.Show("文件占用\r\n请关闭" + exePath, "提示");
+                SetProcedureState(false);
                 return;
             }
 
@@ -132,6 +133,7 @@ namespace M2Hub
             if (IsOccupied(chmPath))
             {
                 MessageBox.Show("文件占用\r\n请关闭" + chmPath, "提示");
+                SetProcedureState(false);
                 return;
             }
 
@@ -139,6 +141,7 @@ namespace M2Hub
             if (IsOccupied(newchmPath))
             {
                 MessageBox.Show("文件占用\r\n请关闭" + newchmPath, "提示");
+                SetProcedureState(false);
                 return;
             }
 
@@ -150,6 +153,7 @@ namespace M2Hub
             if (versionInfo == null)
             {
                 MessageBox.Show("未找到版本号", "错误");
+                SetProcedureState(false);
                 return;
             }
 
@@ -195,15 +199,22 @@ namespace M2Hub
                 if (e.Error != null)
                 {
                     MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    SetProcedureState(false);
                     return;
                 }
 
                 var dw = new BackgroundWorker();
                 dw.WorkerReportsProgress = true;
                 dw.WorkerSupportsCancellation = true;
-                dw.DoWork += (s, arg) => { DownloadHelper.DecompressionZip(zipFile, temp_path); };
+                dw.DoWork += (s, arg) => { arg.Result = DownloadHelper.DecompressionZip(zipFile, temp_path); };
                 dw.RunWorkerCompleted += (x, arg) =>
                 {
+                    if (!(bool)arg.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        SetProcedureState(false);
+                        return;
+                    }
                     var temp_file = Path.Combine(temp_path, "mir_version.txt");
                     FileStream fs2savem = new FileStream(temp_file, FileMode.Create);
                     StreamWriter strWriter = new StreamWriter(fs2savem, new System.Text.UTF8Encoding(false));
@@ -256,6 +267,7 @@ namespace M2Hub
             catch(Exception e)
             {
                 MessageBox.Show(e.ToString(), "错误");
+                SetProcedureState(false);
                 return;
             }
 

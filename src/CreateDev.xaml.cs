@@ -400,6 +400,7 @@ namespace M2Hub
             else
             {
                 MessageBox.Show(("无法连接网络!"), "错误");
+                SetProcedureState(false);
                 return;
             }
 
@@ -444,6 +445,8 @@ namespace M2Hub
             {
                 if (e.Error != null)
                 {
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    SetProcedureState(false);
                     return;
                 }
                 BackgroundWorker bw = new BackgroundWorker();
@@ -451,10 +454,16 @@ namespace M2Hub
                 bw.WorkerSupportsCancellation = true;
                 bw.DoWork += delegate (object s, DoWorkEventArgs args)
                 {
-                    DownloadHelper.DecompressionZip(zipFile, temp_path);
+                    args.Result = DownloadHelper.DecompressionZip(zipFile, temp_path);
                 };
                 bw.RunWorkerCompleted += delegate (object x, RunWorkerCompletedEventArgs args)
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        SetProcedureState(false);
+                        return;
+                    }
                     string localVersionPath = System.IO.Path.Combine(mirToolsPath, "mir_version.txt");
                     FileStream fileStream = new FileStream(localVersionPath, FileMode.Create);
                     StreamWriter sw = new StreamWriter(fileStream, new UTF8Encoding(false));
@@ -488,6 +497,8 @@ namespace M2Hub
             {
                 if (e.Error != null)
                 {
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    SetProcedureState(false);
                     return;
                 }
                 BackgroundWorker bw = new BackgroundWorker();
@@ -495,10 +506,16 @@ namespace M2Hub
                 bw.WorkerSupportsCancellation = true;
                 bw.DoWork += delegate (object s, DoWorkEventArgs args)
                 {
-                    DownloadHelper.DecompressionZip(zipFile, temp_path);
+                    args.Result = DownloadHelper.DecompressionZip(zipFile, temp_path);
                 };
                 bw.RunWorkerCompleted += delegate (object x, RunWorkerCompletedEventArgs args)
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        SetProcedureState(false);
+                        return;
+                    }
                     DownClient();
                 };
                 if (!bw.IsBusy)
@@ -542,6 +559,8 @@ namespace M2Hub
             {
                 if (e.Error != null)
                 {
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    SetProcedureState(false);
                     return;
                 }
                 BackgroundWorker bw = new BackgroundWorker();
@@ -549,10 +568,16 @@ namespace M2Hub
                 bw.WorkerSupportsCancellation = true;
                 bw.DoWork += delegate (object s, DoWorkEventArgs args)
                 {
-                    DownloadHelper.DecompressionZip(zipFile, temp_path);
+                    args.Result = DownloadHelper.DecompressionZip(zipFile, temp_path);
                 };
                 bw.RunWorkerCompleted += delegate (object x, RunWorkerCompletedEventArgs args)
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        SetProcedureState(false);
+                        return;
+                    }
                     string tempVersionPath = System.IO.Path.Combine(System.Environment.CurrentDirectory, "Temp/数据库版本号.txt");
                     string sqlVersionPath = System.IO.Path.Combine(System.Environment.CurrentDirectory, "tools\\数据库\\版本号.txt");
                     if (System.IO.File.Exists(sqlVersionPath))
@@ -620,7 +645,6 @@ namespace M2Hub
             sw.WriteLine(newStr);
             sw.Close();
             fileStream.Close();
-            Close();
         }
 
         private void DownDevClient()
@@ -647,6 +671,8 @@ namespace M2Hub
             {
                 if (e.Error != null)
                 {
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    SetProcedureState(false);
                     return;
                 }
                 BackgroundWorker bw = new BackgroundWorker();
@@ -654,10 +680,16 @@ namespace M2Hub
                 bw.WorkerSupportsCancellation = true;
                 bw.DoWork += delegate (object s, DoWorkEventArgs args)
                 {
-                    DownloadHelper.DecompressionZip(zipFile, temp_path);
+                    args.Result = DownloadHelper.DecompressionZip(zipFile, temp_path);
                 };
                 bw.RunWorkerCompleted += delegate (object x, RunWorkerCompletedEventArgs args)
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        SetProcedureState(false);
+                        return;
+                    }
                     DownloadHelper.WriteUpdataClient();
                     CopyDevFile();
                     downIndex = 2;

@@ -32,11 +32,11 @@ namespace M2Hub
     //版本.txt 的一行
     public class VersionInfo
     {
-        public string v_mir;
-        public string v_dev;
-        public string mir_name;
-        public string mir_version;
-        public string uptime;
+        public string v_mir = "";
+        public string v_dev = "";
+        public string mir_name = "";
+        public string mir_version = "";
+        public string uptime = "";
     }
 
     //旧的 UserPath/mirserverList.json

@@ -140,6 +140,11 @@ namespace M2Hub
         {
             string gcPath = Path.Combine(mirInfo.mirPath, @"GCConfig.ini");
 
+            if (!File.Exists(gcPath))
+            {
+                MessageBox.Show("未找到" + gcPath + "\r\n请先启动一次引擎!", "错误");
+                return;
+            }
             string writeStr = "";
             string nowConfig = File.ReadAllText(gcPath, Encoding.Default);
             string[] ipInfoArr = nowConfig.Split(new string[] { "\r\n" }, StringSplitOptions.None);
@@ -172,10 +177,12 @@ namespace M2Hub
                 writeStr += str + "\r\n";
 
             }
+            // The last piece of the split had no line break after it in the file.
+            writeStr = writeStr.Substring(0, writeStr.Length - 2);
             // FileMode.Create truncates, so the whole file is replaced by writeStr.
             FileStream fs1 = new FileStream(gcPath, FileMode.Create);
             StreamWriter sw1 = new StreamWriter(fs1, Encoding.Default);
-            sw1.WriteLine(writeStr);
+            sw1.Write(writeStr);
             sw1.Close();
             fs1.Close();
 

@@ -390,8 +390,12 @@ namespace M2Hub
                 }
                 if (!string.IsNullOrEmpty(textBoxPORT.Text))
                 {
-                    // TryParse writes 0 into serverPort when the text is not a whole number.
-                    int.TryParse(textBoxPORT.Text, out severListInfo.serverPort);
+                    if (!int.TryParse(textBoxPORT.Text, out int port) || port < 1 || port > 65535)
+                    {
+                        MessageBox.Show("端口错误: " + textBoxPORT.Text, "错误");
+                        return;
+                    }
+                    severListInfo.serverPort = port;
                 }
 
                 var versionStr = cbVersion.SelectedValue.ToString();
@@ -453,9 +457,9 @@ namespace M2Hub
                 return;
             }
 
-            // The new id is the entry count plus one, e.g. three entries give id 4 and the name
-            // 工具测试4服.
-            int newId = severListInfoList.Count + 1;
+            // The new id is one past the highest id or serverId in use, e.g. ids 1, 2 and 4 give
+            // id 5 and the name 工具测试5服.
+            int newId = severListInfoList.Count == 0 ? 1 : severListInfoList.Max(item => Math.Max(item.id, item.serverId)) + 1;
 
             SeverListInfo severListInfo = null;
             if (severListInfoList.Count == 0)

@@ -148,10 +148,11 @@ namespace M2Hub
             {
                 try
                 {
-                    StreamReader streamReader = File.OpenText(data_path);
-                    this.loginMes = JsonConvert.DeserializeObject<PosData>(streamReader.ReadToEnd());
-                    streamReader.Dispose();
-                    streamReader.Close();
+                    // Closed before the catch below deletes a file that cannot be read.
+                    using (StreamReader streamReader = File.OpenText(data_path))
+                    {
+                        this.loginMes = JsonConvert.DeserializeObject<PosData>(streamReader.ReadToEnd());
+                    }
                     // 显示用户名
                     ShowLoginName();
                     if (!string.IsNullOrEmpty(this.loginMes.token))
@@ -325,6 +326,8 @@ namespace M2Hub
         private void InitGridOpenDir(Grid grid, DevInfo devInfo)
         {
             Grid gridOpenDir = grid.Children[1] as Grid;
+            // RushProItem runs this again on the same row: -= keeps a single click handler.
+            gridOpenDir.MouseLeftButtonUp -= GridOpenDirClick;
             gridOpenDir.MouseLeftButtonUp += GridOpenDirClick;
             ContextMenu contextMenu = new ContextMenu();
             MenuItem menuItem = new MenuItem();
@@ -381,6 +384,7 @@ namespace M2Hub
             {
                 grid_client.Visibility = Visibility.Visible;
                 grid_client.Tag = devInfo;
+                grid_client.MouseLeftButtonUp -= Grid_MouseLeftButtonUp;
                 grid_client.MouseLeftButtonUp += Grid_MouseLeftButtonUp;
                 grid_client.MouseLeave += InMouseLeave;
                 grid_client.MouseEnter += InMouseEnter;
@@ -398,6 +402,7 @@ namespace M2Hub
             {
                 grid_mirserver.Visibility = Visibility.Visible;
                 grid_mirserver.Tag = devInfo;
+                grid_mirserver.MouseLeftButtonUp -= StartM2Click;
                 grid_mirserver.MouseLeftButtonUp += StartM2Click;
                 grid_mirserver.MouseLeave += InMouseLeave;
                 grid_mirserver.MouseEnter += InMouseEnter;
@@ -419,6 +424,7 @@ namespace M2Hub
             {
                 grid_Tools.Visibility = Visibility.Visible;
                 grid_Tools.Tag = devInfo;
+                grid_Tools.MouseLeftButtonUp -= GridOpenTool;
                 grid_Tools.MouseLeftButtonUp += GridOpenTool;
                 grid_Tools.MouseLeave += InMouseLeave;
                 grid_Tools.MouseEnter += InMouseEnter;
@@ -435,6 +441,7 @@ namespace M2Hub
             {
                 grid_set.Visibility = Visibility.Visible;
                 grid_set.Tag = grid;
+                grid_set.MouseLeftButtonUp -= SetProClick;
                 grid_set.MouseLeftButtonUp += SetProClick;
                 grid_set.MouseLeave += InMouseLeave;
                 grid_set.MouseEnter += InMouseEnter;
@@ -497,6 +504,7 @@ namespace M2Hub
                 if (!Directory.Exists(toolsPath))
                 {
                     MessageBox.Show("工具未下载", "提示");
+                    return;
                 }
                 Util.OpenSelPath(toolsPath);
             };
@@ -988,6 +996,10 @@ namespace M2Hub
                 if (e.Error != null)
                 {
                     MessageBox.Show("" + zipUrl + "下载失败!", "错误");
+                    (grid.Children[4] as Label).Content = "更新失败";
+                    progressbar.Visibility = Visibility.Collapsed;
+                    this.grid_layout.Visibility = Visibility.Collapsed;
+                    this.isUpdateMir = false;
                     return;
                 }
                 BackgroundWorker backgroundWorker1 = new BackgroundWorker();
@@ -995,10 +1007,19 @@ namespace M2Hub
                 backgroundWorker1.WorkerSupportsCancellation = true;
                 backgroundWorker1.DoWork += (object s, DoWorkEventArgs args) =>
                 {
-                    DownloadHelper.DecompressionZip(zipFile, temp_path);
+                    args.Result = DownloadHelper.DecompressionZip(zipFile, temp_path);
                 };
                 backgroundWorker1.RunWorkerCompleted += (object x, RunWorkerCompletedEventArgs args) =>
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        (grid.Children[4] as Label).Content = "更新失败";
+                        progressbar.Visibility = Visibility.Collapsed;
+                        this.grid_layout.Visibility = Visibility.Collapsed;
+                        this.isUpdateMir = false;
+                        return;
+                    }
                     string versionPathNew = System.IO.Path.Combine(temp_path, "mir_version.txt");
                     FileStream fileStreamNew = new FileStream(versionPathNew, FileMode.Create);
                     StreamWriter swNew = new StreamWriter(fileStreamNew, new UTF8Encoding(false));
@@ -1095,7 +1116,7 @@ namespace M2Hub
             // 已开JMySql.exe
             Process[] processes = Process.GetProcesses();
             int i;
-            for (i = 1; i <= processes.Length - 1; i++)
+            for (i = 0; i <= processes.Length - 1; i++)
             {
                 if (processes[i].ProcessName == "JMySql")
                 {
@@ -1212,11 +1233,16 @@ namespace M2Hub
                     versionInfo.mir_version = splitByTabOrSpace[3];
                     versionInfo.uptime = splitByTabOrSpace[4].Replace("_", "__");
                     this.mirInfoDic[splitByTabOrSpace[0]] = versionInfo;
-                    if (this.defVersionInfo == null)
+                    if (this.defVersionInfo == null || this.defVersionInfo.v_mir == "")
                     {
                         this.defVersionInfo = versionInfo;
                     }
                 }
+            }
+            // Without the list (no network) the default is an empty version until a later load.
+            if (this.defVersionInfo == null)
+            {
+                this.defVersionInfo = new VersionInfo();
             }
             this.cbItems = new List<string>();
             foreach (var item in this.mirInfoDic)
@@ -1469,10 +1495,17 @@ namespace M2Hub
                 backgroundWorker1.DoWork += (object s, DoWorkEventArgs args) =>
                 {
                     //  解压下载的文件
-                    DownloadHelper.Decompression(dirPath, System.IO.Path.GetFileName(zipFile));
+                    args.Result = DownloadHelper.Decompression(dirPath, System.IO.Path.GetFileName(zipFile));
                 };
                 backgroundWorker1.RunWorkerCompleted += (object x, RunWorkerCompletedEventArgs args) =>
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        grid_tools.Visibility = Visibility.Collapsed;
+                        grid_tools.Tag = "0";
+                        return;
+                    }
                     // 版本号文件
                     string tempTxt = System.IO.Path.Combine(Environment.CurrentDirectory, "Temp/" + exeName + ".txt");
                     string tarTxt = System.IO.Path.Combine(dirPath, "版本号.txt");
@@ -1521,7 +1554,15 @@ namespace M2Hub
             Dictionary<string, Dictionary<string, Dictionary<string, string>>> downInfoDic = new Dictionary<string, Dictionary<string, Dictionary<string, string>>>();
             string urlTxt_down = String.Format("{0}热血江湖资源/资源下载列表.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            var responseString = await httpClient.GetStringAsync(urlTxt_down);
+            string responseString = "";
+            try
+            {
+                responseString = await httpClient.GetStringAsync(urlTxt_down);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("网络未连接!", "失败");
+            }
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -1682,7 +1723,15 @@ namespace M2Hub
             Dictionary<string, string> uplogDic = new Dictionary<string, string>();
             string urlTxt_uplog = String.Format("{0}热血江湖更新日志/配置.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            var responseString = await httpClient.GetStringAsync(urlTxt_uplog);
+            string responseString = "";
+            try
+            {
+                responseString = await httpClient.GetStringAsync(urlTxt_uplog);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("网络未连接!", "失败");
+            }
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -2024,7 +2073,15 @@ namespace M2Hub
             Dictionary<string, string> explainDic = new Dictionary<string, string>();
             string urlTxt_explain = String.Format("{0}热血江湖资源/热血江湖说明书.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            var responseString = await httpClient.GetStringAsync(urlTxt_explain);
+            string responseString = "";
+            try
+            {
+                responseString = await httpClient.GetStringAsync(urlTxt_explain);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("网络未连接!", "失败");
+            }
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -2090,6 +2147,8 @@ namespace M2Hub
             {
                 if (e.Error != null)
                 {
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
+                    pb_uplite.Visibility = Visibility.Collapsed;
                     return;
                 }
                 BackgroundWorker backgroundWorker1 = new BackgroundWorker();
@@ -2097,10 +2156,16 @@ namespace M2Hub
                 backgroundWorker1.WorkerSupportsCancellation = true;
                 backgroundWorker1.DoWork += (object s, DoWorkEventArgs args) =>
                 {
-                    DownloadHelper.DecompressionZip(zipFile, temp_path);
+                    args.Result = DownloadHelper.DecompressionZip(zipFile, temp_path);
                 };
                 backgroundWorker1.RunWorkerCompleted += (object x, RunWorkerCompletedEventArgs args) =>
                 {
+                    if (!(bool)args.Result)
+                    {
+                        MessageBox.Show(zipFile + "解压失败!", "错误");
+                        pb_uplite.Visibility = Visibility.Collapsed;
+                        return;
+                    }
                     // 解压缩完毕
                     // 替换数据txt
                     string newsqlTempPath = Path.Combine(Environment.CurrentDirectory, "Temp");
@@ -2286,6 +2351,7 @@ namespace M2Hub
                 if (!Directory.Exists(guiPath))
                 {
                     MessageBox.Show("工具未下载", "提示");
+                    return;
                 }
                 Util.OpenSelPath(guiPath);
             };
@@ -2301,7 +2367,15 @@ namespace M2Hub
             Dictionary<string, ResVersionInfo> downInfoDic = new Dictionary<string, ResVersionInfo>();
             string urlTxt_down = String.Format("{0}热血江湖资源/热血江湖版本库.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            var responseString = await httpClient.GetStringAsync(urlTxt_down);
+            string responseString = "";
+            try
+            {
+                responseString = await httpClient.GetStringAsync(urlTxt_down);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("网络未连接!", "失败");
+            }
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -2585,6 +2659,8 @@ namespace M2Hub
                 this.phoneAccountDic[item.account_name] = item.account;
             }
             cbPhId.ItemsSource = list1;
+            // With one account the box is hidden, so that account must already be selected.
+            cbPhId.SelectedIndex = 0;
             // 如果只有一个账号
             ChangePhoneLayer(list1.Count);
         }
