@@ -382,7 +382,7 @@ namespace M2Hub
             string temp_path = System.IO.Path.Combine(System.Environment.CurrentDirectory, "tools/"+ baseName);
             string url = Util.rjUrl + "热血江湖服务端/"+baseName+"/";
             string verUrl = url + "版本号.txt";
-            string UpdataVersion = (string)(DownloadHelper.GetUpdataVersion(verUrl));
+            string UpdataVersion = DownloadHelper.GetUpdataVersion(verUrl);
             if (!String.IsNullOrEmpty(UpdataVersion))
             {
                 string localVersionPath = System.IO.Path.Combine(temp_path, "mir_version.txt");

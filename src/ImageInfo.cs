@@ -19,7 +19,7 @@ namespace M2Hub
         /// <summary>
         /// Defaults to 8 bits, so the 16-bit flag stays false until setColorBit(16) is called.
         /// </summary>
-        private byte colorBit = (byte)8;
+        private byte colorBit = 8;
         public byte getColorBit()
         {
             return this.colorBit;
@@ -28,7 +28,7 @@ namespace M2Hub
         {
             // The flag is set only here, so it always agrees with colorBit. Any depth other than
             // 16 clears it.
-            this.bo16bit = (colorBit == (byte)16);
+            this.bo16bit = (colorBit == 16);
             this.colorBit = colorBit;
         }
         public int getLength()

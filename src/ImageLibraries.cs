@@ -223,9 +223,9 @@ namespace M2Hub
                     byte g = *(ptr + index + 1);
                     byte r = *(ptr + index + 2);
                     byte alpha = *(ptr + index + 3);
-                    float valueR = ((float)r) / 255.0F;
-                    float valueG = ((float)g) / 255.0F;
-                    float valueB = ((float)b) / 255.0F;
+                    float valueR = r / 255.0F;
+                    float valueG = g / 255.0F;
+                    float valueB = b / 255.0F;
                     float max = valueR;
                     float min = valueR;
                     max = (max > valueG) ? max : valueG;

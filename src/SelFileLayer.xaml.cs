@@ -49,15 +49,15 @@ namespace M2Hub
             this.Title = "quasaRio Ver " + System.Windows.Application.ResourceAssembly.GetName().Version.ToString();
         }
         public readonly string FolderName = "SelFileLayer";
-        SolidColorBrush myBrush1 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)48, (byte)49, (byte)60));
-        SolidColorBrush myBrush2 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)27, (byte)29, (byte)39));
-        SolidColorBrush sBrush1 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)0, (byte)0, (byte)0));
-        SolidColorBrush sBrush2 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)18, (byte)20, (byte)28));
-        SolidColorBrush fBrush1 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)53, (byte)56, (byte)66));
-        SolidColorBrush fBrush2 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)90, (byte)90, (byte)100));
-        SolidColorBrush setBrush = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)28, (byte)30, (byte)33));
-        SolidColorBrush selBrush1 = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)23, (byte)25, (byte)33)); //231921
-        SolidColorBrush TextBlockColor = new SolidColorBrush(Color.FromArgb((byte)0xFF, (byte)200, (byte)200, (byte)200));
+        SolidColorBrush myBrush1 = new SolidColorBrush(Color.FromArgb(0xFF, 48, 49, 60));
+        SolidColorBrush myBrush2 = new SolidColorBrush(Color.FromArgb(0xFF, 27, 29, 39));
+        SolidColorBrush sBrush1 = new SolidColorBrush(Color.FromArgb(0xFF, 0, 0, 0));
+        SolidColorBrush sBrush2 = new SolidColorBrush(Color.FromArgb(0xFF, 18, 20, 28));
+        SolidColorBrush fBrush1 = new SolidColorBrush(Color.FromArgb(0xFF, 53, 56, 66));
+        SolidColorBrush fBrush2 = new SolidColorBrush(Color.FromArgb(0xFF, 90, 90, 100));
+        SolidColorBrush setBrush = new SolidColorBrush(Color.FromArgb(0xFF, 28, 30, 33));
+        SolidColorBrush selBrush1 = new SolidColorBrush(Color.FromArgb(0xFF, 23, 25, 33)); //231921
+        SolidColorBrush TextBlockColor = new SolidColorBrush(Color.FromArgb(0xFF, 200, 200, 200));
         private void MainLoaded(object sender, RoutedEventArgs e)
         {
             xamlGridItem = XamlWriter.Save(gridItem);
@@ -522,7 +522,7 @@ namespace M2Hub
             ContextMenu contextMenu_main = new ContextMenu();
             MenuItem menuItem_open = new MenuItem();
             menuItem_open.Header = "项目配置";
-            menuItem_open.Foreground = new SolidColorBrush(Color.FromRgb((byte)60, (byte)159, (byte)0));
+            menuItem_open.Foreground = new SolidColorBrush(Color.FromRgb(60, 159, 0));
             menuItem_open.Tag = parent;
             menuItem_open.Click += MenuOpenConfigClick;
             contextMenu_main.Items.Add(menuItem_open);
@@ -559,7 +559,7 @@ namespace M2Hub
                 contextMenu_main.Items.Add(menuItem_updata);
                 MenuItem menuItem_updataVersion = new MenuItem();
                 menuItem_updataVersion.Header = "更换引擎版本";
-                menuItem_updataVersion.Foreground = new SolidColorBrush(Color.FromRgb((byte)168, (byte)76, (byte)0));
+                menuItem_updataVersion.Foreground = new SolidColorBrush(Color.FromRgb(168, 76, 0));
                 menuItem_updataVersion.Tag = parent;
                 menuItem_updataVersion.Click += ChangeMirVersionClick;
                 contextMenu_main.Items.Add(menuItem_updataVersion);
@@ -577,7 +577,7 @@ namespace M2Hub
             MenuItem menuItem_remove = new MenuItem();
             menuItem_remove.Header = "移除项目";
             menuItem_remove.Tag = parent.Tag;
-            menuItem_remove.Foreground = new SolidColorBrush(Color.FromRgb((byte)200, (byte)0, (byte)0));
+            menuItem_remove.Foreground = new SolidColorBrush(Color.FromRgb(200, 0, 0));
             menuItem_remove.Click += MenuRemoveDirClick;
             contextMenu_main.Items.Add(menuItem_remove);
             grid_all.ContextMenu = contextMenu_main;
@@ -586,7 +586,7 @@ namespace M2Hub
             ContextMenu contextMenu_edit = new ContextMenu();
             MenuItem menuItem_open1 = new MenuItem();
             menuItem_open1.Header = "项目配置";
-            menuItem_open1.Foreground = new SolidColorBrush(Color.FromRgb((byte)60, (byte)159, (byte)0));
+            menuItem_open1.Foreground = new SolidColorBrush(Color.FromRgb(60, 159, 0));
             menuItem_open1.Tag = parent;
             menuItem_open1.Click += MenuOpenConfigClick;
             contextMenu_edit.Items.Add(menuItem_open1);
@@ -613,7 +613,7 @@ namespace M2Hub
             MenuItem menuItem_remove2 = new MenuItem();
             menuItem_remove2.Header = "移除项目";
             menuItem_remove2.Tag = parent.Tag;
-            menuItem_remove2.Foreground = new SolidColorBrush(Color.FromRgb((byte)200, (byte)0, (byte)0));
+            menuItem_remove2.Foreground = new SolidColorBrush(Color.FromRgb(200, 0, 0));
             menuItem_remove2.Click += MenuRemoveDirClick;
             contextMenu_edit.Items.Add(menuItem_remove2);
             parent.ContextMenu = contextMenu_edit;
@@ -943,7 +943,7 @@ namespace M2Hub
             progressBar.Visibility = Visibility.Visible;
             this.grid_layout.Visibility = Visibility.Visible;
             label_uptime.Visibility = Visibility.Visible;
-            label_uptime.Foreground = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)0));
+            label_uptime.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 0));
             label_uptime.Content = "更新中...";
             this.isUpdateMir = true;
             devInfo.mir_version = versionInfo.mir_version;
@@ -1061,7 +1061,7 @@ namespace M2Hub
                     Util.CheckDir(System.IO.Path.GetDirectoryName(new_file));
                     File.Copy(filePath, new_file, true);
                 }
-                label_uptime.Foreground = new SolidColorBrush(Color.FromRgb((byte)0, (byte)255, (byte)35));
+                label_uptime.Foreground = new SolidColorBrush(Color.FromRgb(0, 255, 35));
                 label_uptime.Content = "更新完成";
                 this.isUpdateMir = false;
                 SaveProJson();
@@ -1072,7 +1072,7 @@ namespace M2Hub
             }
             catch (Exception e)
             {
-                label_uptime.Foreground = new SolidColorBrush(Color.FromRgb((byte)255, (byte)0, (byte)0));
+                label_uptime.Foreground = new SolidColorBrush(Color.FromRgb(255, 0, 0));
                 label_uptime.Content = "更新失败";
                 MessageBox.Show(e.ToString(), "错误");
             }
@@ -1620,7 +1620,7 @@ namespace M2Hub
                 {
                     Rectangle rectangle_sel_back = canvas_sel.Children[0] as Rectangle;
                     rectangle_sel_back.Visibility = Visibility.Collapsed;
-                    label_grid_theme.Foreground = new SolidColorBrush(Color.FromRgb((byte)206, (byte)206, (byte)206));
+                    label_grid_theme.Foreground = new SolidColorBrush(Color.FromRgb(206, 206, 206));
                 }
                 canvas_sel.PreviewMouseLeftButtonDown += (object sender, MouseButtonEventArgs e) =>
                 {
@@ -1633,13 +1633,13 @@ namespace M2Hub
                         var lv_clone_sel = cs.Tag as ListView;
                         if (cs == clone_sel)
                         {
-                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)255));
+                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
                             lv_clone_sel.Visibility = Visibility.Visible;
                             rec_sel.Visibility = Visibility.Visible;
                         }
                         else
                         {
-                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb((byte)206, (byte)206, (byte)206));
+                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb(206, 206, 206));
                             lv_clone_sel.Visibility = Visibility.Collapsed;
                             rec_sel.Visibility = Visibility.Collapsed;
                         }
@@ -1768,7 +1768,7 @@ namespace M2Hub
                 {
                     Rectangle rectangle_sel_back = canvasSelClone.Children[0] as Rectangle;
                     rectangle_sel_back.Visibility = Visibility.Collapsed;
-                    label_grid_theme.Foreground = new SolidColorBrush(Color.FromRgb((byte)206, (byte)206, (byte)206));
+                    label_grid_theme.Foreground = new SolidColorBrush(Color.FromRgb(206, 206, 206));
                 }
                 MouseButtonEventHandler selClick = (object sender, MouseButtonEventArgs e) =>
                 {
@@ -1779,7 +1779,7 @@ namespace M2Hub
                         var label_sel = cs.Children[2] as Label;
                         if (cs == canvasSelClone)
                         {
-                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)255));
+                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
                             rec_sel.Visibility = Visibility.Visible;
                             if (Common.GetIsLoadResources())
                             {
@@ -1789,7 +1789,7 @@ namespace M2Hub
                         }
                         else
                         {
-                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb((byte)206, (byte)206, (byte)206));
+                            label_sel.Foreground = new SolidColorBrush(Color.FromRgb(206, 206, 206));
                             rec_sel.Visibility = Visibility.Collapsed;
                         }
                     }
@@ -1871,7 +1871,7 @@ namespace M2Hub
             var index_a = grid_login_ac.Children.IndexOf(btn_ac_login);
             Image img_a = grid_login_ac.Children[index_a + 2] as Image;
             img_a.Visibility = Visibility.Visible;
-            this.btn_ac_login.Background = new SolidColorBrush(Color.FromRgb((byte)60, (byte)112, (byte)226));
+            this.btn_ac_login.Background = new SolidColorBrush(Color.FromRgb(60, 112, 226));
         }
         public void HideImgBtnLogin()
         {
@@ -1880,7 +1880,7 @@ namespace M2Hub
             var index_a = grid_login_ac.Children.IndexOf(btn_ac_login);
             Image img_a = grid_login_ac.Children[index_a + 2] as Image;
             img_a.Visibility = Visibility.Collapsed;
-            this.btn_ac_login.Background = new SolidColorBrush(Color.FromRgb((byte)0, (byte)69, (byte)218));
+            this.btn_ac_login.Background = new SolidColorBrush(Color.FromRgb(0, 69, 218));
         }
         public void ShowImgPhLogin()
         {
@@ -1889,7 +1889,7 @@ namespace M2Hub
             var index_a = grid_login_ac.Children.IndexOf(btn_ph_login);
             Image img_a = grid_login_ac.Children[index_a + 2] as Image;
             img_a.Visibility = Visibility.Visible;
-            this.btn_ph_login.Background = new SolidColorBrush(Color.FromRgb((byte)60, (byte)112, (byte)226));
+            this.btn_ph_login.Background = new SolidColorBrush(Color.FromRgb(60, 112, 226));
         }
         public void HideImgPhLogin()
         {
@@ -1898,7 +1898,7 @@ namespace M2Hub
             var index_a = grid_login_ac.Children.IndexOf(btn_ph_login);
             Image img_a = grid_login_ac.Children[index_a + 2] as Image;
             img_a.Visibility = Visibility.Collapsed;
-            this.btn_ph_login.Background = new SolidColorBrush(Color.FromRgb((byte)0, (byte)69, (byte)218));
+            this.btn_ph_login.Background = new SolidColorBrush(Color.FromRgb(0, 69, 218));
         }
         /// <summary>
         /// 退出登录
@@ -2102,7 +2102,7 @@ namespace M2Hub
                 tb.Margin = new Thickness(0, 0, 0, 0);
                 tb.Visibility = Visibility.Visible;
                 Run run = new Run(item.Key);
-                run.Foreground = new SolidColorBrush(Color.FromRgb((byte)50, (byte)152, (byte)255));
+                run.Foreground = new SolidColorBrush(Color.FromRgb(50, 152, 255));
                 Hyperlink h1 = new Hyperlink(run);
                 h1.NavigateUri = new Uri(item.Value);
                 h1.RequestNavigate += (object sender, RequestNavigateEventArgs e) =>
@@ -2525,8 +2525,8 @@ namespace M2Hub
             this.grid_ph.Visibility = Visibility.Collapsed;
             this.rect_ac.Visibility = Visibility.Visible;
             this.rect_ph.Visibility = Visibility.Collapsed;
-            lb_head_ac.Foreground = new SolidColorBrush(Color.FromRgb((byte)0, (byte)0, (byte)0));
-            lb_head_ph.Foreground = new SolidColorBrush(Color.FromRgb((byte)112, (byte)112, (byte)112));
+            lb_head_ac.Foreground = new SolidColorBrush(Color.FromRgb(0, 0, 0));
+            lb_head_ph.Foreground = new SolidColorBrush(Color.FromRgb(112, 112, 112));
         }
         /// <summary>
         /// 手机验证码菜单
@@ -2543,8 +2543,8 @@ namespace M2Hub
             this.grid_ph.Visibility = Visibility.Visible;
             this.rect_ac.Visibility = Visibility.Collapsed;
             this.rect_ph.Visibility = Visibility.Visible;
-            lb_head_ac.Foreground = new SolidColorBrush(Color.FromRgb((byte)112, (byte)112, (byte)112));
-            lb_head_ph.Foreground = new SolidColorBrush(Color.FromRgb((byte)0, (byte)0, (byte)0));
+            lb_head_ac.Foreground = new SolidColorBrush(Color.FromRgb(112, 112, 112));
+            lb_head_ph.Foreground = new SolidColorBrush(Color.FromRgb(0, 0, 0));
             if (string.IsNullOrEmpty(this.tb_id.Text))
             {
                 this.tb_id.Text = Util.GetFolderPath(FolderName, "phone");
@@ -2580,11 +2580,11 @@ namespace M2Hub
                 this.timerGetTime.Tick += HandleTimeFrame;
                 this.timerGetTime.Interval = 1000;
             }
-            rect_time.Fill = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)255));
+            rect_time.Fill = new SolidColorBrush(Color.FromRgb(255, 255, 255));
             this.showTimeNum = 60;
             this.timerGetTime.Start();
             this.lb_time.Content = "60秒";
-            this.lb_time.Foreground = new SolidColorBrush(Color.FromRgb((byte)112, (byte)112, (byte)112));
+            this.lb_time.Foreground = new SolidColorBrush(Color.FromRgb(112, 112, 112));
         }
         /// <summary>
         /// 验证码按钮初始化
@@ -2593,7 +2593,7 @@ namespace M2Hub
         {
             this.timerGetTime.Stop();
             lb_time.Content = "获取验证码";
-            this.lb_time.Foreground = new SolidColorBrush(Color.FromRgb((byte)0, (byte)0, (byte)0));
+            this.lb_time.Foreground = new SolidColorBrush(Color.FromRgb(0, 0, 0));
         }
         /// <summary>
         /// 验证码倒计时功能
@@ -2606,7 +2606,7 @@ namespace M2Hub
             {
                 this.timerGetTime.Stop();
                 lb_time.Content = "获取验证码";
-                lb_time.Foreground = new SolidColorBrush(Color.FromRgb((byte)0, (byte)0, (byte)0));
+                lb_time.Foreground = new SolidColorBrush(Color.FromRgb(0, 0, 0));
                 return;
             }
             lb_time.Content = string.Format("{0}秒", this.showTimeNum);
@@ -2618,7 +2618,7 @@ namespace M2Hub
             {
                 return;
             }
-            rect_time.Fill = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)255));
+            rect_time.Fill = new SolidColorBrush(Color.FromRgb(255, 255, 255));
         }
         private void InMouseEnter3(object sender, MouseEventArgs e)
         {
@@ -2626,7 +2626,7 @@ namespace M2Hub
             {
                 return;
             }
-            rect_time.Fill = new SolidColorBrush(Color.FromRgb((byte)232, (byte)240, (byte)254));
+            rect_time.Fill = new SolidColorBrush(Color.FromRgb(232, 240, 254));
         }
         private void TbIdLostFocus(object sender, RoutedEventArgs e)
         {
