@@ -162,8 +162,8 @@ namespace M2Hub
             var temp_file = Path.Combine(temp_path, "mir_version.txt");
             if (File.Exists(temp_file))
             {
-                var lv = File.ReadAllText(temp_file, System.Text.Encoding.Default).Replace("\r\n", "");
-                if (versionInfo.mir_version == lv)
+                var localVersion = File.ReadAllText(temp_file, System.Text.Encoding.Default).Replace("\r\n", "");
+                if (versionInfo.mir_version == localVersion)
                 {
                     this.pb_down.Minimum = 0.0D;
                     pb_down.Maximum = 100.0D;
@@ -174,16 +174,16 @@ namespace M2Hub
                 {
                     var serverzip = Util.rjUrl + "热血江湖服务端/" + versionInfo.mir_name + ".zip";
                     var localzip = versionInfo.mir_name + ".zip";
-                    var dir1 = Path.Combine(dirPath, localzip);
-                    DownZip(serverzip, dir1, temp_path);
+                    var zipPath = Path.Combine(dirPath, localzip);
+                    DownZip(serverzip, zipPath, temp_path);
                 }
             }
             else
             {
                 var serverzip = Util.rjUrl + "热血江湖服务端/" + versionInfo.mir_name + ".zip";
                 var localzip = versionInfo.mir_name + ".zip";
-                var dir1 = Path.Combine(dirPath, localzip);
-                DownZip(serverzip, dir1, temp_path);
+                var zipPath = Path.Combine(dirPath, localzip);
+                DownZip(serverzip, zipPath, temp_path);
             }
         }
 
@@ -203,11 +203,11 @@ namespace M2Hub
                     return;
                 }
 
-                var dw = new BackgroundWorker();
-                dw.WorkerReportsProgress = true;
-                dw.WorkerSupportsCancellation = true;
-                dw.DoWork += (s, arg) => { arg.Result = DownloadHelper.DecompressionZip(zipFile, temp_path); };
-                dw.RunWorkerCompleted += (x, arg) =>
+                var bw = new BackgroundWorker();
+                bw.WorkerReportsProgress = true;
+                bw.WorkerSupportsCancellation = true;
+                bw.DoWork += (s, arg) => { arg.Result = DownloadHelper.DecompressionZip(zipFile, temp_path); };
+                bw.RunWorkerCompleted += (x, arg) =>
                 {
                     if (!(bool)arg.Result)
                     {
@@ -216,17 +216,17 @@ namespace M2Hub
                         return;
                     }
                     var temp_file = Path.Combine(temp_path, "mir_version.txt");
-                    FileStream fs2savem = new FileStream(temp_file, FileMode.Create);
-                    StreamWriter strWriter = new StreamWriter(fs2savem, new System.Text.UTF8Encoding(false));
+                    FileStream fileStream = new FileStream(temp_file, FileMode.Create);
+                    StreamWriter strWriter = new StreamWriter(fileStream, new System.Text.UTF8Encoding(false));
                     strWriter.WriteLine(versionInfo.mir_version);
                     strWriter.Close();
-                    fs2savem.Close();
+                    fileStream.Close();
                     CopyMirPro(temp_path);
                 };
 
-                if (!dw.IsBusy)
+                if (!bw.IsBusy)
                 {
-                    dw.RunWorkerAsync();
+                    bw.RunWorkerAsync();
                 }
             };
 
@@ -235,8 +235,8 @@ namespace M2Hub
                 this.pb_down.Minimum = 0.0D;
                 pb_down.Maximum = (int)e.TotalBytesToReceive;
                 pb_down.Value = (int)e.BytesReceived;
-                var k = (int)(pb_down.Value * 100.0D / pb_down.Maximum);
-                LabelProgress.Content = k.ToString() + "%";
+                var percentage = (int)(pb_down.Value * 100.0D / pb_down.Maximum);
+                LabelProgress.Content = percentage.ToString() + "%";
             };
 
             wc1.DownloadFileAsync(new Uri(zipUrl + Util.GetDateStr()), zipFile);

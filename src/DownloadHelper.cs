@@ -213,8 +213,8 @@ public class DownloadHelper
             {
                 wc.DownloadFile(new Uri(updatePath), toFile);
             }
-            string buan = File.ReadAllText(toFile, Encoding.UTF8);
-            return buan.Replace("\r\n", "");
+            string version = File.ReadAllText(toFile, Encoding.UTF8);
+            return version.Replace("\r\n", "");
         }
         catch (Exception)
         {
@@ -304,8 +304,8 @@ public class DownloadHelper
         //临时版本号
         string tempVersion = Path.Combine(tempPath, "客户端版本号.txt");
         //下载版本号
-        string rxMysqlUrl = Util.rjUrl + "热血江湖客户端/版本号.txt";
-        if (DownLoadVersion(rxMysqlUrl, tempVersion))
+        string rxClientUrl = Util.rjUrl + "热血江湖客户端/版本号.txt";
+        if (DownLoadVersion(rxClientUrl, tempVersion))
         {
             if (!File.Exists(tempVersion))
             {
@@ -355,8 +355,8 @@ public class DownloadHelper
     public static void StartUpdataClient(SelFileLayer selFileLayer, DevInfo devInfo)
     {
         //1先判断是否有更新
-        int num = JudgeUpdataClient();
-        if (num > 0)
+        int updateState = JudgeUpdataClient();
+        if (updateState > 0)
         {
             //下载客户端
             string rjClientUrl = Util.rjUrl + "热血江湖客户端/热血江湖工具服.zip";    
@@ -424,7 +424,7 @@ public class DownloadHelper
     /// </summary>
     private static void CloseExe()
     {
-        bool isChonse = false;
+        bool isKilled = false;
         try
         {
             Process[] p = System.Diagnostics.Process.GetProcesses();
@@ -435,7 +435,7 @@ public class DownloadHelper
                 if (p[i].ProcessName == "client_rj")
                 {
                     p[i].Kill();
-                    isChonse = true;
+                    isKilled = true;
                 }
             }
         }
@@ -443,7 +443,7 @@ public class DownloadHelper
         {
             Console.WriteLine(ex);
         }
-        if(isChonse)
+        if(isKilled)
         {
             Thread.Sleep(500);
         }        

@@ -243,7 +243,7 @@ namespace M2Hub
                         }
                     }
                 }
-                bool flag0 = this.newAddList.Count == 0 && this.addProjectDic.Count != 0;
+                bool startAddNewMir = this.newAddList.Count == 0 && this.addProjectDic.Count != 0;
                 foreach (var item in this.addProjectDic)
                 {
                     if (!proJsonDic.ContainsKey(item.Key))
@@ -251,7 +251,7 @@ namespace M2Hub
                         this.newAddList.Add(item.Value);
                     }
                 }
-                if (flag0)
+                if (startAddNewMir)
                 {
                     AddNewMirPro();
                 }
@@ -652,10 +652,10 @@ namespace M2Hub
                 grid_img.Visibility = Visibility.Visible;
                 string mir_vname = devInfo.mir_vname;
                 Match m = new Regex(@"([\d\.]+)", RegexOptions.IgnoreCase).Match(mir_vname);
-                var version2023 = m.Groups[1].Value;
-                if (!string.IsNullOrEmpty(version2023))
+                var versionNumber = m.Groups[1].Value;
+                if (!string.IsNullOrEmpty(versionNumber))
                 {
-                    mir_vname = version2023;
+                    mir_vname = versionNumber;
                 }
                 if (versionInfo != null)
                 {
@@ -845,8 +845,8 @@ namespace M2Hub
             {
                 return;
             }
-            string path0 = System.IO.Path.Combine(Environment.CurrentDirectory, "tools\\数据库\\JMySql.exe");
-            if (File.Exists(path0))
+            string sqlExePath = System.IO.Path.Combine(Environment.CurrentDirectory, "tools\\数据库\\JMySql.exe");
+            if (File.Exists(sqlExePath))
             {
                 return;
             }
@@ -919,22 +919,22 @@ namespace M2Hub
                 return;
             }
             // 判断一下目录是否占用
-            string file1_exe = System.IO.Path.Combine(devInfo.mirPath, "GameCenter.exe");
-            if (IsOccupied(file1_exe))
+            string gameCenterExe = System.IO.Path.Combine(devInfo.mirPath, "GameCenter.exe");
+            if (IsOccupied(gameCenterExe))
             {
-                MessageBox.Show("文件占用\r\n请关闭" + file1_exe, "提示");
+                MessageBox.Show("文件占用\r\n请关闭" + gameCenterExe, "提示");
                 return;
             }
-            string file0 = System.IO.Path.Combine(devInfo.mirPath, "996M2引擎帮助文档.chm");
-            if (IsOccupied(file0))
+            string chmPath = System.IO.Path.Combine(devInfo.mirPath, "996M2引擎帮助文档.chm");
+            if (IsOccupied(chmPath))
             {
-                MessageBox.Show("文件占用\r\n请关闭" + file0, "提示");
+                MessageBox.Show("文件占用\r\n请关闭" + chmPath, "提示");
                 return;
             }
-            string file1 = System.IO.Path.Combine(devInfo.mirPath, "新996M2引擎帮助文档.chm");
-            if (IsOccupied(file1))
+            string newChmPath = System.IO.Path.Combine(devInfo.mirPath, "新996M2引擎帮助文档.chm");
+            if (IsOccupied(newChmPath))
             {
-                MessageBox.Show("文件占用\r\n请关闭" + file1, "提示");
+                MessageBox.Show("文件占用\r\n请关闭" + newChmPath, "提示");
                 return;
             }
 
@@ -1595,12 +1595,12 @@ namespace M2Hub
         private void LoadDownLayer(Dictionary<string, Dictionary<string, Dictionary<string, string>>> downInfoDic)
         {
             Grid grid_down = null;
-            int f1 = 0;
+            int tabIndex = 0;
             foreach (var item in downInfoDic)
             {
                 ListView lv_clone = XamlReader.Parse(xamlLvDown) as ListView;
                 lv_clone.Margin = new Thickness(0, 58, 0, 10);
-                if (f1 == 0)
+                if (tabIndex == 0)
                 {
                     lv_clone.Visibility = Visibility.Visible;
                 }
@@ -1611,12 +1611,12 @@ namespace M2Hub
                 this.grid_lv_down.Children.Add(lv_clone);
                 // 添加选中
                 Canvas canvas_sel = XamlReader.Parse(xamlCanvasSel) as Canvas;
-                var left_sel = f1 * 141;
+                var left_sel = tabIndex * 141;
                 canvas_sel.Margin = new Thickness(left_sel, 6, 0, 0);
                 canvas_sel.Tag = lv_clone;
                 Label label_grid_theme = canvas_sel.Children[2] as Label;
                 label_grid_theme.Content = item.Key;
-                if (f1 != 0)
+                if (tabIndex != 0)
                 {
                     Rectangle rectangle_sel_back = canvas_sel.Children[0] as Rectangle;
                     rectangle_sel_back.Visibility = Visibility.Collapsed;
@@ -1648,7 +1648,7 @@ namespace M2Hub
                 canvas_sel.MouseLeave += InMouseCanvasLeave;
                 canvas_sel.MouseEnter += InMouseCanvasEnter;
                 this.grid_canvas.Children.Add(canvas_sel);
-                f1++;
+                tabIndex++;
                 int index1 = 0;
                 int countDown = 4;
                 foreach (var downInfo in item.Value)
