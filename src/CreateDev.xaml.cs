@@ -144,17 +144,17 @@ namespace M2Hub
         {
             if (String.IsNullOrEmpty(tb_name.Text))
             {
-                MessageBox.Show(String.Format("项目名字为空"), "提示");
+                MessageBox.Show("项目名字为空", "提示");
                 return;
             }
             if (string.IsNullOrEmpty(tb_mir.Text) && String.IsNullOrEmpty(tb_dev.Text))
             {
-                MessageBox.Show(String.Format("至少填写一个目录"), "提示");
+                MessageBox.Show("至少填写一个目录", "提示");
                 return;
             }
             if (!string.IsNullOrEmpty(tb_mir.Text) && !String.IsNullOrEmpty(tb_dev.Text) && tb_mir.Text == tb_dev.Text)
             {
-                MessageBox.Show(String.Format("填写目录不能相同"), "提示");
+                MessageBox.Show("填写目录不能相同", "提示");
                 return;
             }
             mirPath = tb_mir.Text.TrimEnd('\\');
@@ -399,7 +399,7 @@ namespace M2Hub
             }
             else
             {
-                MessageBox.Show(("无法连接网络!"), "错误");
+                MessageBox.Show("无法连接网络!", "错误");
                 SetProcedureState(false);
                 return;
             }

@@ -106,7 +106,6 @@ public class FolderPathHelper
     public static DataTable OpenCSVFile(string filepath)
     {
 
-        string strData = filepath;
         DataTable dt = new DataTable();
         dt.Columns.Add("user");
         dt.Columns.Add("menu");
@@ -119,7 +118,7 @@ public class FolderPathHelper
         }
         try
         {
-            using (StreamReader sr = new StreamReader(strData, Encoding.Default))
+            using (StreamReader sr = new StreamReader(filepath, Encoding.Default))
             {
                 string strLine;
                 while ((strLine = sr.ReadLine()) != null)

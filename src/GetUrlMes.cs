@@ -1138,7 +1138,7 @@ namespace M2Hub
             srvListData["gmResVer"] = Util.GetDateTime();
             srvListData["gmResURL_win"] = res;
 
-            srvListData["gmAssetsResVer"] = Util.GetDateTime(); ;
+            srvListData["gmAssetsResVer"] = Util.GetDateTime();
             srvListData["gmAssetsResURL_win"] = assets;
 
 

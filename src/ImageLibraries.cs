@@ -12,11 +12,10 @@ namespace M2Hub
         // 格式转换
         public static void BmpToPng(string intPath, string outPath, string name)
         {
-            string path = intPath;
             string newPath = outPath + "\\" + name + ".png";
 
             // GDI+ reads from the stream for the image's whole life; a copy in memory leaves the file free.
-            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
+            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(intPath)));
 
             Bitmap mybm = new Bitmap(image);
             if (mybm != null)
@@ -26,7 +25,7 @@ namespace M2Hub
             }
             else
             {
-                File.Copy(path, newPath, true);
+                File.Copy(intPath, newPath, true);
             }
             image.Dispose();
             image = null;
@@ -47,7 +46,6 @@ namespace M2Hub
         //黑底图片转成透明底图片
         public static void WipeBlackImage(string intPath, string outPath)
         {
-            string path = intPath;
             string newPath = outPath;
             // Output always gets a .png name. The compare is case-sensitive, so ".PNG" is
             // rewritten as well.
@@ -57,7 +55,7 @@ namespace M2Hub
                 newPath = Path.ChangeExtension(newPath, ".png");
             }
 
-            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
+            Image image = Image.FromStream(new MemoryStream(File.ReadAllBytes(intPath)));
 
             Bitmap mybm = new Bitmap(image);
             mybm = GeneralConvert(mybm, System.Drawing.Color.Black);
@@ -68,7 +66,7 @@ namespace M2Hub
             }
             else
             {
-                File.Copy(path, newPath, true);
+                File.Copy(intPath, newPath, true);
             }
             image.Dispose();
             image = null;

@@ -373,8 +373,7 @@ namespace M2Hub
             labelVMir.Content = devInfo.mir_vshow.Replace("_", "__");
             if (string.IsNullOrEmpty(devInfo.mir_vname))
             {
-                Label labelShowMir2 = grid_mir.Children[0] as Label;
-                labelShowMir2.Visibility = Visibility.Collapsed;
+                labelShowMir.Visibility = Visibility.Collapsed;
             }
             Grid grid_clientLayer = grid.Children[4] as Grid;
             Thickness thickness_clientLayer = new Thickness(0, 15, 60, 0);
@@ -995,7 +994,7 @@ namespace M2Hub
             {
                 if (e.Error != null)
                 {
-                    MessageBox.Show("" + zipUrl + "下载失败!", "错误");
+                    MessageBox.Show(zipUrl + "下载失败!", "错误");
                     (grid.Children[4] as Label).Content = "更新失败";
                     progressbar.Visibility = Visibility.Collapsed;
                     this.grid_layout.Visibility = Visibility.Collapsed;
@@ -1115,8 +1114,7 @@ namespace M2Hub
             bool existSql = false;
             // 已开JMySql.exe
             Process[] processes = Process.GetProcesses();
-            int i;
-            for (i = 0; i <= processes.Length - 1; i++)
+            for (int i = 0; i <= processes.Length - 1; i++)
             {
                 if (processes[i].ProcessName == "JMySql")
                 {
@@ -2055,7 +2053,7 @@ namespace M2Hub
             }
             catch (Exception)
             {
-                MessageBox.Show("" + sourcePath + "写入失败!", "错误");
+                MessageBox.Show(sourcePath + "写入失败!", "错误");
                 return;
             }
         }
@@ -2272,8 +2270,7 @@ namespace M2Hub
             {
                 return;
             }
-            int index = 0;
-            index = AddToolItem("热血江湖工具", "热血江湖工具", "热血江湖工具/热血江湖工具.zip", "热血江湖工具/版本号.txt", index);
+            AddToolItem("热血江湖工具", "热血江湖工具", "热血江湖工具/热血江湖工具.zip", "热血江湖工具/版本号.txt", 0);
         }
         private int AddToolItem(string showName, string exeName, string uriName, string versionName, int index)
         {
