@@ -1,10 +1,7 @@
 using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows;
-using System.Windows.Controls;
 using Microsoft.Win32;
-using System.Net.Http;
 using System.Net.Http.Headers;
 
 namespace M2Hub
