@@ -48,26 +48,26 @@ namespace M2Hub
 
         private void ChangeListClick(object sender, MouseButtonEventArgs e)
         {
-            string gmpath1 = tb_res.Text.Replace("\\", "/").TrimEnd('/');
-            string gmpath2 = tb_server.Text.Replace("\\", "/").TrimEnd('/');
-            string gmpath3 = tb_assets.Text.Replace("\\", "/").TrimEnd('/');
+            string resUrl = tb_res.Text.Replace("\\", "/").TrimEnd('/');
+            string serverUrl = tb_server.Text.Replace("\\", "/").TrimEnd('/');
+            string assetsUrl = tb_assets.Text.Replace("\\", "/").TrimEnd('/');
 
-            if (!string.IsNullOrEmpty(gmpath1))
+            if (!string.IsNullOrEmpty(resUrl))
             {
-                gmpath1 += "/";
+                resUrl += "/";
             }
 
-            if (!string.IsNullOrEmpty(gmpath2))
+            if (!string.IsNullOrEmpty(serverUrl))
             {
-                gmpath2 += "/";
+                serverUrl += "/";
             }
 
-            if (!string.IsNullOrEmpty(gmpath3))
+            if (!string.IsNullOrEmpty(assetsUrl))
             {
-                gmpath3 += "/";
+                assetsUrl += "/";
             }
 
-            selFileLayer.getUrlMes.UpdateGmResUrl(devInfo.projectId, FolderName, gmpath1, gmpath2, gmpath3);
+            selFileLayer.getUrlMes.UpdateGmResUrl(devInfo.projectId, FolderName, resUrl, serverUrl, assetsUrl);
             this.Close();
         }
 
