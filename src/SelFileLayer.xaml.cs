@@ -989,16 +989,20 @@ namespace M2Hub
         private void DownZip(string zipUrl, string zipFile, string temp_path, ProgressBar progressbar, Grid grid, string write_version)
         {
             Util.CheckDir(temp_path);
+            void UpdateFailed(string message)
+            {
+                MessageBox.Show(message, "错误");
+                (grid.Children[4] as Label).Content = "更新失败";
+                progressbar.Visibility = Visibility.Collapsed;
+                this.grid_layout.Visibility = Visibility.Collapsed;
+                this.isUpdateMir = false;
+            }
             WebClient webClient = new WebClient();
             webClient.DownloadFileCompleted += delegate (object sender, AsyncCompletedEventArgs e)
             {
                 if (e.Error != null)
                 {
-                    MessageBox.Show(zipUrl + "下载失败!", "错误");
-                    (grid.Children[4] as Label).Content = "更新失败";
-                    progressbar.Visibility = Visibility.Collapsed;
-                    this.grid_layout.Visibility = Visibility.Collapsed;
-                    this.isUpdateMir = false;
+                    UpdateFailed(zipUrl + "下载失败!");
                     return;
                 }
                 BackgroundWorker backgroundWorker1 = new BackgroundWorker();
@@ -1012,11 +1016,7 @@ namespace M2Hub
                 {
                     if (!(bool)args.Result)
                     {
-                        MessageBox.Show(zipFile + "解压失败!", "错误");
-                        (grid.Children[4] as Label).Content = "更新失败";
-                        progressbar.Visibility = Visibility.Collapsed;
-                        this.grid_layout.Visibility = Visibility.Collapsed;
-                        this.isUpdateMir = false;
+                        UpdateFailed(zipFile + "解压失败!");
                         return;
                     }
                     string versionPathNew = System.IO.Path.Combine(temp_path, "mir_version.txt");
