@@ -1397,6 +1397,21 @@ namespace M2Hub
             return success;
         }
         /// <summary>
+        /// 读取网络文本, 未连接时提示并返回空
+        /// </summary>
+        private static async Task<string> GetNetText(HttpClient httpClient, string url)
+        {
+            try
+            {
+                return await httpClient.GetStringAsync(url);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("网络未连接!", "失败");
+                return "";
+            }
+        }
+        /// <summary>
         ///  设置Window所有者
         /// </summary>                        
         private void SetWindowOwner(Window newWindow)
@@ -1552,15 +1567,7 @@ namespace M2Hub
             Dictionary<string, Dictionary<string, Dictionary<string, string>>> downInfoDic = new Dictionary<string, Dictionary<string, Dictionary<string, string>>>();
             string urlTxt_down = String.Format("{0}热血江湖资源/资源下载列表.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            string responseString = "";
-            try
-            {
-                responseString = await httpClient.GetStringAsync(urlTxt_down);
-            }
-            catch (Exception)
-            {
-                MessageBox.Show("网络未连接!", "失败");
-            }
+            string responseString = await GetNetText(httpClient, urlTxt_down);
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -1721,15 +1728,7 @@ namespace M2Hub
             Dictionary<string, string> uplogDic = new Dictionary<string, string>();
             string urlTxt_uplog = String.Format("{0}热血江湖更新日志/配置.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            string responseString = "";
-            try
-            {
-                responseString = await httpClient.GetStringAsync(urlTxt_uplog);
-            }
-            catch (Exception)
-            {
-                MessageBox.Show("网络未连接!", "失败");
-            }
+            string responseString = await GetNetText(httpClient, urlTxt_uplog);
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -2071,15 +2070,7 @@ namespace M2Hub
             Dictionary<string, string> explainDic = new Dictionary<string, string>();
             string urlTxt_explain = String.Format("{0}热血江湖资源/热血江湖说明书.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            string responseString = "";
-            try
-            {
-                responseString = await httpClient.GetStringAsync(urlTxt_explain);
-            }
-            catch (Exception)
-            {
-                MessageBox.Show("网络未连接!", "失败");
-            }
+            string responseString = await GetNetText(httpClient, urlTxt_explain);
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
@@ -2364,15 +2355,7 @@ namespace M2Hub
             Dictionary<string, ResVersionInfo> downInfoDic = new Dictionary<string, ResVersionInfo>();
             string urlTxt_down = String.Format("{0}热血江湖资源/热血江湖版本库.txt", Util.rjUrl) + Util.GetDateStr();
             var httpClient = new HttpClient();
-            string responseString = "";
-            try
-            {
-                responseString = await httpClient.GetStringAsync(urlTxt_down);
-            }
-            catch (Exception)
-            {
-                MessageBox.Show("网络未连接!", "失败");
-            }
+            string responseString = await GetNetText(httpClient, urlTxt_down);
             httpClient.Dispose();
             var lines = responseString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
